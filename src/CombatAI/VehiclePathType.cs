@@ -1,0 +1,6 @@
+public enum VehiclePathType
+{
+	None,
+	Internal,
+	AStar
+}

@@ -1,0 +1,1 @@
+public enum FriendlyPathType { None, Internal, AStar }

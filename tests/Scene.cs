@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// the engine's state is static: one test at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Builds a scene as a scene load does: its objects are made inactive, their fields set, then activated
+// in order. A level has ground at y 0, a camera, a player and water (UnderwaterEffects), and its
+// LevelStatus comes last.
+public class Scene {
+	readonly List<GameObject> roots = new List<GameObject>();
+	readonly bool level;
+	public Player player;
+	public CharacterMotor motor;
+	public Transform cam;
+	public UnderwaterEffects water;
+
+	public Scene(bool level = false) {
+		PlayerLoop.Clear();
+		GameStatus.fade = GameStatus.isAdShown = LevelStatus.fight = false;
+		GameStatus.enableWaterEffects = GameStatus.enableEffects = true;
+		GameStatus.currQuestIndex = -1;
+		GameStatus.addLevel = GameStatus.currAddLevel = "";
+		PlayerSpeech.enemy = null;
+		this.level = level;
+		if (!level) return;
+		Add("Ground", new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>().size = new Vector3(400, 1, 400);
+		cam = Add("Camera", new Vector3(0, 1.6f, 0)).transform;
+		cam.gameObject.AddComponent<Camera>();
+		cam.gameObject.AddComponent<AudioSource>();
+		GameObject p = Add("Player", new Vector3(0, 0, 0));
+		p.tag = "Player";
+		p.AddComponent<CharacterController>().center = new Vector3(0, 1, 0);
+		motor = p.AddComponent<CharacterMotor>();
+		p.AddComponent<AudioSource>();
+		p.AddComponent<TPSAnimation>();
+		p.AddComponent<RecruitFriend>();
+		player = p.AddComponent<Player>();
+		player.playerWeapons = Add("Weapons", new Vector3(0, 1.5f, 0), p.transform);
+		water = Add("Water", new Vector3(0, -20, 0)).AddComponent<UnderwaterEffects>();
+		water.waterLevel = -20;
+	}
+
+	public GameObject Add(string name, Vector3 position = default, Transform parent = null) {
+		var g = new GameObject(name);
+		if (parent == null) {
+			g.SetActive(false);
+			roots.Add(g);
+		} else g.transform.parent = parent;
+		g.transform.position = position;
+		return g;
+	}
+
+	public Scene Load() {
+		if (level) Add("Level").AddComponent<LevelStatus>();
+		foreach (GameObject g in roots) g.SetActive(true);
+		return this;
+	}
+}
