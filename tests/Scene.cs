@@ -58,3 +58,11 @@ public class Scene {
 		return this;
 	}
 }
+
+// Records the messages that reach its object
+public class Received : MonoBehaviour {
+	public readonly List<string> names = new List<string>();
+	void OnTriggerStay(Collider other) { names.Add("Stay " + other.name); }
+	void PlayDamageAnim(DamageInfo damageInfo) { names.Add("PlayDamageAnim"); }
+	void Fire() { names.Add("Fire"); }
+}
