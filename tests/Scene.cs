@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -50,6 +51,15 @@ public class Scene {
 		} else g.transform.parent = parent;
 		g.transform.position = position;
 		return g;
+	}
+
+	// steps the frame loop until the condition holds, for that long at most
+	public static bool Until(Func<bool> condition, float seconds) {
+		for (float t = 0; t < seconds; t += Time.deltaTime) {
+			PlayerLoop.Step();
+			if (condition()) return true;
+		}
+		return false;
 	}
 
 	public Scene Load() {
