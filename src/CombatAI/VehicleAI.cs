@@ -441,7 +441,7 @@ public class VehicleAI : MonoBehaviour
 	public virtual bool Accedentally()
 	{
 		Transform t = LevelStatus.player.playerWeapons.transform;
-		return !(LevelStatus.fight || (null != PlayerSpeech.enemy && Vector3.Angle(
+		return (LevelStatus.fight || (null != PlayerSpeech.enemy && Vector3.Angle(
 			t.TransformDirection(Vector3.forward),
 			PlayerSpeech.enemy.position - t.position)<45.0f));
 	}
