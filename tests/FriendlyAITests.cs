@@ -30,12 +30,6 @@ public class FriendlyAITests {
 		return enemy.transform;
 	}
 
-	static AutoWayPoint Waypoint(Scene s, float x, float y, float z) {
-		AutoWayPoint waypoint = s.Add("Waypoint", new Vector3(x, y, z)).AddComponent<AutoWayPoint>();
-		waypoint.pauseTime = 1;
-		return waypoint;
-	}
-
 	static float Distance(Component a, Vector3 b) => Vector3.Distance(a.transform.position, b);
 
 	[Theory]
@@ -45,7 +39,7 @@ public class FriendlyAITests {
 	public void PatrolWalksTheConnectedWaypointsAndWaitsAtEach(FriendlyPathType pathType) {
 		var s = new Scene(true);
 		s.player.transform.position = new Vector3(0, 0, -500);
-		AutoWayPoint a = Waypoint(s, 10, 0.5f, 0), b = Waypoint(s, 10, 0.5f, 8), c = Waypoint(s, 2, 0.5f, 8);
+		AutoWayPoint a = s.Waypoint(10, 0.5f, 0), b = s.Waypoint(10, 0.5f, 8), c = s.Waypoint(2, 0.5f, 8);
 		FriendlyAI friend = Friend(s, new Vector3(3, 0, 0));
 		friend.usePathfinding = pathType;
 		if (pathType == FriendlyPathType.Internal) friend.gameObject.AddComponent<NavMeshAgent>();
@@ -112,7 +106,7 @@ public class FriendlyAITests {
 	public void FleesFromAnEnemyThenGoesBackToItsWaypoints() {
 		var s = new Scene(true);
 		s.player.transform.position = new Vector3(0, 0, -500);
-		AutoWayPoint waypoint = Waypoint(s, 20, 0.5f, 8);
+		AutoWayPoint waypoint = s.Waypoint(20, 0.5f, 8);
 		FriendlyAI friend = Friend(s, new Vector3(0, 0, 8));
 		friend.fleeProbability = 1;
 		friend.minFleeTime = 1;
@@ -130,9 +124,9 @@ public class FriendlyAITests {
 		var s = new Scene(true);
 		s.player.transform.position = new Vector3(0, 0, -500);
 		s.water.waterLevel = 0;
-		Waypoint(s, 0, 0.5f, 0);
-		Waypoint(s, -3, -1, 0);
-		AutoWayPoint high = Waypoint(s, 6, 0.5f, 0);
+		s.Waypoint(0, 0.5f, 0);
+		s.Waypoint(-3, -1, 0);
+		AutoWayPoint high = s.Waypoint(6, 0.5f, 0);
 		FriendlyAI friend = Friend(s, new Vector3(1, 0, 0));
 		friend.minFleeTime = 2;
 		s.Load();
@@ -199,14 +193,12 @@ public class FriendlyAITests {
 		Assert.Equal(10f, friend.maxDistanceToPlayer);
 	}
 
-	static AudioClip Clip(string name) => AudioClip.Create(name, 22050, 1, 44100, false);
-
 	[Fact]
 	public void ReportsItsNumberAndReadyWhenAMoveIsDone() {
 		var s = new Scene(true);
 		FriendlyAI friend = Friend(s, new Vector3(0, 0, 4)), other = Friend(s, new Vector3(4, 0, 4));
-		friend.numberedSound = new[] { Clip("squad"), Clip("one"), Clip("two") };
-		friend.readySound = new[] { Clip("ready") };
+		friend.numberedSound = new[] { Scene.Clip("squad", 0.5f), Scene.Clip("one", 0.5f), Scene.Clip("two", 0.5f) };
+		friend.readySound = new[] { Scene.Clip("ready", 0.5f) };
 		s.Load();
 		s.player.recruitFriend.recruitedFriends.AddRange(new[] { friend, other });
 		friend.CommandMove(new Vector3(0, 0, 8));
@@ -220,13 +212,13 @@ public class FriendlyAITests {
 		var s = new Scene(true);
 		s.player.transform.position = new Vector3(0, 0, -500);
 		FriendlyAI friend = Friend(s, Vector3.zero);
-		friend.conversationSound = new[] { Clip("hello"), Clip("there") };
-		friend.conversationTransmit = new[] { Clip("radio hello"), Clip("radio there") };
+		friend.conversationSound = new[] { Scene.Clip("hello", 0.5f), Scene.Clip("there", 0.5f) };
+		friend.conversationTransmit = new[] { Scene.Clip("radio hello", 0.5f), Scene.Clip("radio there", 0.5f) };
 		s.Load();
 		PlayerLoop.Step();
 		AudioSource voice = friend.GetComponent<AudioSource>(), radio = s.player.GetComponent<AudioSource>();
 		friend.Conversation(0, 0);
-		friend.StartCoroutine(friend.MaySpeak(new[] { Clip("panic") }, new AudioClip[0], 0.4f));
+		friend.StartCoroutine(friend.MaySpeak(new[] { Scene.Clip("panic", 0.5f) }, new AudioClip[0], 0.4f));
 		PlayerLoop.Run(0.5f);
 		Assert.True(voice.clip == friend.conversationSound[0] && voice.isPlaying && radio.isPlaying);
 		PlayerLoop.Run(0.5f);
@@ -269,7 +261,7 @@ public class FriendlyAITests {
 	[Fact]
 	public void PicksTheNextWaypointAheadAndSeesOnlyWhatNothingHides() {
 		var s = new Scene(true);
-		AutoWayPoint a = Waypoint(s, 0, 0.5f, 0), ahead = Waypoint(s, 0, 0.5f, 10), behind = Waypoint(s, 0, 0.5f, -10);
+		AutoWayPoint a = s.Waypoint(0, 0.5f, 0), ahead = s.Waypoint(0, 0.5f, 10), behind = s.Waypoint(0, 0.5f, -10);
 		FriendlyAI friend = Friend(s, new Vector3(2, 0, 1));
 		s.player.transform.position = new Vector3(12, 0, 1);
 		s.Load();

@@ -53,6 +53,14 @@ public class Scene {
 		return g;
 	}
 
+	public AutoWayPoint Waypoint(float x, float y, float z) {
+		AutoWayPoint waypoint = Add("Waypoint", new Vector3(x, y, z)).AddComponent<AutoWayPoint>();
+		waypoint.pauseTime = 1;
+		return waypoint;
+	}
+
+	public static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
+
 	// steps the frame loop until the condition holds, for that long at most
 	public static bool Until(Func<bool> condition, float seconds) {
 		for (float t = 0; t < seconds; t += Time.deltaTime) {

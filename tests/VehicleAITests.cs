@@ -23,12 +23,6 @@ public class VehicleAITests {
 		return ai;
 	}
 
-	static AutoWayPoint Waypoint(Scene s, float x, float y, float z) {
-		AutoWayPoint waypoint = s.Add("Waypoint", new Vector3(x, y, z)).AddComponent<AutoWayPoint>();
-		waypoint.pauseTime = 1;
-		return waypoint;
-	}
-
 	static GameObject Wall(Scene s, Vector3 position, Vector3 size) {
 		GameObject wall = s.Add("Wall", position);
 		wall.AddComponent<BoxCollider>().size = size;
@@ -39,8 +33,6 @@ public class VehicleAITests {
 	static bool Heads(VehicleAI ai, Vector3 position, float speed) =>
 		ai.speed == speed && Vector3.Angle(ai.direction, position - ai.transform.position) < 10;
 
-	static AudioClip Clip(string name) => AudioClip.Create(name, 4410, 1, 44100, false);
-
 	[Theory]
 	[InlineData(VehiclePathType.None)]
 	[InlineData(VehiclePathType.Internal)]
@@ -48,7 +40,7 @@ public class VehicleAITests {
 	public void PatrolDrivesAlongTheWaypointsAndIdlesAtEach(VehiclePathType pathType) {
 		var s = new Scene(true);
 		s.player.transform.position = new Vector3(0, 0, -500);
-		AutoWayPoint a = Waypoint(s, 10, 0.5f, 0), b = Waypoint(s, 10, 0.5f, 10);
+		AutoWayPoint a = s.Waypoint(10, 0.5f, 0), b = s.Waypoint(10, 0.5f, 10);
 		VehicleAI vehicle = Vehicle(s, Vector3.zero);
 		vehicle.usePathfinding = pathType;
 		if (pathType == VehiclePathType.Internal) vehicle.gameObject.AddComponent<NavMeshAgent>();
@@ -69,8 +61,8 @@ public class VehicleAITests {
 		s.player.transform.position = new Vector3(0, 0, 20);
 		VehicleAI vehicle = Vehicle(s, Vector3.zero), mate = Vehicle(s, new Vector3(-30, 0, 0));
 		mate.receiveEnemies = true;
-		vehicle.detectionSound = new[] { Clip("there") };
-		vehicle.playerDeadSound = new[] { Clip("got him") };
+		vehicle.detectionSound = new[] { Scene.Clip("there", 0.1f) };
+		vehicle.playerDeadSound = new[] { Scene.Clip("got him", 0.1f) };
 		s.Load();
 		Wall(s, new Vector3(-20, 1, 0), new Vector3(1, 4, 100));
 		Transform player = s.player.transform;
@@ -100,10 +92,10 @@ public class VehicleAITests {
 		var s = new Scene(true);
 		Transform player = s.player.transform;
 		player.position = new Vector3(0, 0, -10);
-		Waypoint(s, 0, 0.5f, 2);
-		Waypoint(s, 0, 0.5f, 20);
-		Waypoint(s, 5, 0.5f, 25);
-		Waypoint(s, 0, 0.5f, -20);
+		s.Waypoint(0, 0.5f, 2);
+		s.Waypoint(0, 0.5f, 20);
+		s.Waypoint(5, 0.5f, 25);
+		s.Waypoint(0, 0.5f, -20);
 		VehicleAI vehicle = Vehicle(s, Vector3.zero);
 		vehicle.fleeProbability = 1;
 		vehicle.minFleeTime = 1;
@@ -118,8 +110,8 @@ public class VehicleAITests {
 	public void PicksTheWaypointAheadOrInDangerTheClosestAboveTheWater() {
 		var s = new Scene(true);
 		s.water.waterLevel = 0;
-		AutoWayPoint a = Waypoint(s, 0, 0.5f, 0), ahead = Waypoint(s, 0, 0.5f, 10), behind = Waypoint(s, 3, 0.5f, -10);
-		Waypoint(s, 2, -1, 1);
+		AutoWayPoint a = s.Waypoint(0, 0.5f, 0), ahead = s.Waypoint(0, 0.5f, 10), behind = s.Waypoint(3, 0.5f, -10);
+		s.Waypoint(2, -1, 1);
 		VehicleAI vehicle = Vehicle(s, new Vector3(2, 0, 1));
 		s.Load();
 		PlayerLoop.Step();
@@ -169,7 +161,7 @@ public class VehicleAITests {
 	public void OrdersAndMessagesSteerIt() {
 		var s = new Scene(true);
 		s.player.transform.position = new Vector3(0, 0, -500);
-		AutoWayPoint a = Waypoint(s, 5, 0.5f, 0), b = Waypoint(s, 5, 0.5f, 10);
+		AutoWayPoint a = s.Waypoint(5, 0.5f, 0), b = s.Waypoint(5, 0.5f, 10);
 		VehicleAI vehicle = Vehicle(s, new Vector3(-5, 0, 0));
 		GameObject enemy = s.Add("Target", new Vector3(-20, 1, 0));
 		enemy.AddComponent<BoxCollider>();

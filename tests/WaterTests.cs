@@ -39,7 +39,7 @@ public class WaterTests {
 	[InlineData(true)]
 	public void UnderwaterEffectsFollowTheCamera(bool sky) {
 		var s = new Scene(true);
-		AudioClip under = AudioClip.Create("under", 44100, 1, 44100, false), above = AudioClip.Create("above", 44100, 1, 44100, false);
+		AudioClip under = Scene.Clip("under", 1), above = Scene.Clip("above", 1);
 		UnderwaterEffects water = s.water;
 		water.waterLevel = 0;
 		water.uAudio = under;

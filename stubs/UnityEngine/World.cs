@@ -105,6 +105,7 @@ namespace UnityEngine
 			while (pending.Count > 0) {
 				Object o = pending[0];
 				pending.RemoveAt(0);
+				if (o.destroyed) continue;
 				if (o is GameObject g) g.DestroyNow(true);
 				else if (o is Component c) c.DestroyNow(true);
 				else o.destroyed = true;
