@@ -88,7 +88,7 @@ namespace UnityEngine
 		{
 			if (value == active) return;
 			bool was = activeInHierarchy;
-			MonoBehaviour[] going = was ? Behaviours(false) : new MonoBehaviour[0];
+			MonoBehaviour[] going = was ? Behaviours() : new MonoBehaviour[0];
 			active = value;
 			if (!was && activeInHierarchy) Activate();
 			else if (was && !value) foreach (MonoBehaviour b in going) {
@@ -105,8 +105,8 @@ namespace UnityEngine
 				if (child.gameObject.activeSelf) child.gameObject.Activate();
 		}
 
-		// the behaviours of this object and its children, with or without the inactive ones
-		internal MonoBehaviour[] Behaviours(bool includeInactive) => GetComponentsInChildren<MonoBehaviour>(includeInactive);
+		// the behaviours of this object and its active children
+		internal MonoBehaviour[] Behaviours() => GetComponentsInChildren<MonoBehaviour>();
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -194,7 +194,7 @@ namespace UnityEngine
 
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
 		{
-			foreach (MonoBehaviour b in gameObject.Behaviours(false)) b.Call(methodName);
+			foreach (MonoBehaviour b in gameObject.Behaviours()) b.Call(methodName);
 		}
 
 		internal virtual void DestroyNow(bool tell)
@@ -240,9 +240,9 @@ namespace UnityEngine
 			if (!methods.TryGetValue((type, methodName), out MethodInfo[] found))
 				methods[(type, methodName)] = found = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
 					.Where(m => m.Name == methodName && m.GetParameters().Length <= 1).ToArray();
-			MethodInfo method = found.FirstOrDefault(m => m.GetParameters().Length == 1 && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
-				?? found.FirstOrDefault(m => m.GetParameters().Length == 0);
-			if (value == null && found.Any(m => m.GetParameters().Length == 0)) method = found.First(m => m.GetParameters().Length == 0);
+			MethodInfo none = found.FirstOrDefault(m => m.GetParameters().Length == 0);
+			MethodInfo method = value == null && none != null ? none
+				: found.FirstOrDefault(m => m.GetParameters().Length == 1 && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value))) ?? none;
 			if (method == null) return false;
 			object result;
 			try {
