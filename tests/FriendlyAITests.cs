@@ -120,6 +120,27 @@ public class FriendlyAITests {
 	}
 
 	[Fact]
+	public void FleeingFromAFarEnemyPicksTheWaypointMostAwayFromHim() {
+		var s = new Scene(true);
+		s.player.transform.position = new Vector3(0, 0, -500);
+		s.water.waterLevel = 0;
+		s.Waypoint(0, 0.5f, 0);
+		s.Waypoint(-5, -0.5f, -10);
+		AutoWayPoint away = s.Waypoint(5, -0.5f, -5);
+		FriendlyAI friend = Friend(s, Vector3.zero);
+		Transform enemy = Enemy(s, new Vector3(0, 0, -15));
+		s.Load();
+		enemy.gameObject.SetActive(false);
+		PlayerLoop.Run(0.5f);
+		friend.SendMessage("Danger");
+		PlayerLoop.Run(0.1f);
+		// the others lie under water, so in danger it holds its waypoint; then it flees from the enemy
+		enemy.gameObject.SetActive(true);
+		friend.danger = false;
+		Assert.True(Scene.Until(() => Distance(friend, away.transform.position) < 2, 3));
+	}
+
+	[Fact]
 	public void InDangerRunsToTheWaypointsAboveTheWater() {
 		var s = new Scene(true);
 		s.player.transform.position = new Vector3(0, 0, -500);
@@ -226,6 +247,20 @@ public class FriendlyAITests {
 		friend.Conversation(1, 0);
 		PlayerLoop.Run(0.5f);
 		Assert.Equal(friend.conversationSound[0], voice.clip);
+	}
+
+	[Fact]
+	public void AnEmptyConfirmationSlotLeavesItFreeToConfirmTheNextOrder() {
+		var s = new Scene(true);
+		FriendlyAI friend = Friend(s, new Vector3(0, 0, 4));
+		friend.confirmOrderSound = new AudioClip[1];
+		friend.confirmMoveSound = new[] { Scene.Clip("moving", 0.5f) };
+		s.Load();
+		PlayerLoop.Step();
+		friend.CommandStop();
+		PlayerLoop.Run(2.1f);
+		friend.CommandMove(new Vector3(10, 0, 10));
+		Assert.True(Scene.Until(() => friend.GetComponent<AudioSource>().clip == friend.confirmMoveSound[0], 2.1f));
 	}
 
 	[Fact]

@@ -107,6 +107,20 @@ public class VehicleAITests {
 	}
 
 	[Fact]
+	public void FleeingFromAFarTargetPicksTheWaypointMostAwayFromHim() {
+		var s = new Scene(true);
+		s.player.transform.position = new Vector3(0, 0, -15);
+		s.Waypoint(0, 0.5f, 0);
+		s.Waypoint(-5, 0.5f, -10);
+		AutoWayPoint away = s.Waypoint(5, 0.5f, -5);
+		VehicleAI vehicle = Vehicle(s, new Vector3(0, 0, 0.5f));
+		vehicle.fleeProbability = 1;
+		s.Load();
+		PlayerLoop.Run(0.1f);
+		Assert.True(Heads(vehicle, away.transform.position, 6));
+	}
+
+	[Fact]
 	public void PicksTheWaypointAheadOrInDangerTheClosestAboveTheWater() {
 		var s = new Scene(true);
 		s.water.waterLevel = 0;

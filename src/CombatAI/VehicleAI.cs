@@ -600,7 +600,7 @@ public class VehicleAI : MonoBehaviour
 	//Pick the next waypoint
 	public virtual AutoWayPoint PickNextWaypoint(AutoWayPoint currentWaypoint)
 	{
-	    var forward = !danger && null != dangerEnemy ? t.position - dangerEnemy.position : t.TransformDirection(Vector3.forward);
+	    var forward = !danger && null != dangerEnemy ? Vector3.Normalize(t.position - dangerEnemy.position) : t.TransformDirection(Vector3.forward);
 		var closer = currentWaypoint;
 		var closerDistance = 1e+06f;
 		var closerDot = -10.0f;

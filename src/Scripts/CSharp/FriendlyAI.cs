@@ -715,7 +715,7 @@ public class FriendlyAI : MonoBehaviour {
 	}
 
 	public AutoWayPoint PickNextWaypoint(AutoWayPoint currentWaypoint) {
-		Vector3 forward = !danger && dangerEnemy != null ? t.position - dangerEnemy.position : t.TransformDirection(Vector3.forward);
+		Vector3 forward = !danger && dangerEnemy != null ? Vector3.Normalize(t.position - dangerEnemy.position) : t.TransformDirection(Vector3.forward);
 		AutoWayPoint best = currentWaypoint;
 		float closestDistance = 1e+06f;
 		float bestDot = -10f;
@@ -775,7 +775,7 @@ public class FriendlyAI : MonoBehaviour {
 		}
 		if (transmitted.Length != 0 && transmitted[index] != null) LevelStatus.player.playerTransform.root.GetComponent<AudioSource>().PlayOneShot(transmitted[index], vol);
 		if (sound.Length != 0 && sound[index] != null) yield return new WaitForSeconds(sound[index].length);
-		else if (transmitted[index] != null) yield return new WaitForSeconds(transmitted[index].length);
+		else if (transmitted.Length != 0 && transmitted[index] != null) yield return new WaitForSeconds(transmitted[index].length);
 		playing = false;
 	}
 
