@@ -45,6 +45,9 @@ public class FriendlyAITests {
 		if (pathType == FriendlyPathType.Internal) friend.gameObject.AddComponent<NavMeshAgent>();
 		if (pathType == FriendlyPathType.AStar) friend.gameObject.AddComponent<AStarPath>();
 		s.Load();
+		PlayerLoop.Step();
+		friend.enabled = false;
+		friend.enabled = true;
 		Assert.True(Scene.Until(() => Distance(friend, a.transform.position) < 2, 4));
 		Assert.True(Scene.Until(() => friend.idle, 0.1f));
 		Vector3 waiting = friend.transform.position;

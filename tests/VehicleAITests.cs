@@ -49,7 +49,10 @@ public class VehicleAITests {
 		PlayerLoop.Run(0.1f);
 		Assert.True(Heads(vehicle, a.transform.position, 3));
 		vehicle.gameObject.AddComponent<Driver>();
-		Assert.True(Scene.Until(() => vehicle.speed == 0, 4));
+		vehicle.enabled = false;
+		vehicle.enabled = true;
+		Assert.True(Scene.Until(() => vehicle.speed == 0 || Heads(vehicle, b.transform.position, 3), 4));
+		Assert.Equal(0, vehicle.speed);
 		PlayerLoop.Run(0.5f);
 		Assert.Equal(0, vehicle.speed);
 		Assert.True(Scene.Until(() => Heads(vehicle, b.transform.position, 3), 1.5f));

@@ -121,6 +121,7 @@ public class VehicleAI : MonoBehaviour
 		
 		if(lookFrom.CompareTag("Flesh")) lookFrom.tag = lookFromTag;
 		
+		StopAllCoroutines();
 		StartCoroutine(FindPlayer());
 	}
 	

@@ -144,7 +144,9 @@ public class FriendlyAI : MonoBehaviour {
 		if (!isRecruit) playerDetected = false;
 		danger = false;
 		playing = false;
+		busy = false;
 		if (lookFrom.CompareTag("Flesh")) lookFrom.tag = lookFromTag;
+		StopAllCoroutines();
 		StartCoroutine(FindPlayer());
 	}
 
@@ -773,9 +775,9 @@ public class FriendlyAI : MonoBehaviour {
 			source.volume = vol;
 			source.Play();
 		}
-		if (transmitted.Length != 0 && transmitted[index] != null) LevelStatus.player.playerTransform.root.GetComponent<AudioSource>().PlayOneShot(transmitted[index], vol);
+		if (index < transmitted.Length && transmitted[index] != null) LevelStatus.player.playerTransform.root.GetComponent<AudioSource>().PlayOneShot(transmitted[index], vol);
 		if (sound.Length != 0 && sound[index] != null) yield return new WaitForSeconds(sound[index].length);
-		else if (transmitted.Length != 0 && transmitted[index] != null) yield return new WaitForSeconds(transmitted[index].length);
+		else if (index < transmitted.Length && transmitted[index] != null) yield return new WaitForSeconds(transmitted[index].length);
 		playing = false;
 	}
 

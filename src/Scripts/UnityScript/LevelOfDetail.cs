@@ -53,9 +53,9 @@ public class LevelOfDetail : MonoBehaviour
 
 	public virtual IEnumerator CheckOnEnable()
 	{
-		if ( LevelStatus.currCamera == null )
+		while ( LevelStatus.currCamera == null )
 			yield return LevelStatus.currCamera != null;
-		if ( Application.isLoadingLevel )
+		while ( Application.isLoadingLevel )
 			yield return !Application.isLoadingLevel;
 		CheckLOD();
 	}

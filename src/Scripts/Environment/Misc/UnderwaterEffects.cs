@@ -45,6 +45,7 @@ public class UnderwaterEffects : MonoBehaviour
 		aDensity = RenderSettings.fogDensity;
 		aColor = RenderSettings.fogColor;
 		aMode = RenderSettings.fogMode;
+		belowWater = waterLevel < currCamera.position.y;
 	}
 	
 	void Update() 

@@ -167,6 +167,7 @@ public class WaterInteractions : MonoBehaviour
 				{
 					Vector3 tempPos = transform.position;
 					tempPos.y = col.transform.position.y;
+					emittedHit = true;
 					EmitJumpParticles(true, tempPos);
 				}	
 			}
