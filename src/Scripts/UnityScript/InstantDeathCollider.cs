@@ -22,10 +22,8 @@ public class InstantDeathCollider : MonoBehaviour
 			mech.SendMessage( "Detonate" );
 		else if ( destructed != null ) {
 			TimedObjectDestructor[] destructors = destructed.gameObject.GetComponentsInChildren<TimedObjectDestructor>() ;
-			for ( int i = 0, destructorsLength = destructors.Length; i < destructorsLength; i++ ) {
-				var des = destructors[ i ];
-				des.timeOut = 3f;
-			}
+			for ( int i = 0, destructorsLength = destructors.Length; i < destructorsLength; i++ )
+				destructors[ i ].timeOut = 3f;
 		} else if ( col.transform.root == col.transform )
 			Spawner.Destroy( col.gameObject );
 	}

@@ -48,7 +48,7 @@ public class LevelLoadFade : MonoBehaviour
 			fadeTextureGUI.pixelInset = new Rect( fadeTextureGUI.pixelInset.x, fadeTextureGUI.pixelInset.y,
 			                                      fadeTexture.width, fadeTexture.height );
 			var textureRatio = fadeTextureGUI.pixelInset.width / fadeTextureGUI.pixelInset.height;
-			var screenRatio = ( float )Screen.width / ( float )Screen.height;
+			var screenRatio = ( float )Screen.width / Screen.height;
 			fadeTextureGUI.pixelInset = textureRatio <= screenRatio
 			                            ? new Rect( -Screen.width * 0.5f, -( Screen.width / textureRatio ) * 0.5f, Screen.width,
 			                                        Screen.width / textureRatio )
@@ -100,9 +100,8 @@ public class LevelLoadFade : MonoBehaviour
 
 		int currQuestIndex;
 
-		float a = 0;
 		Color f1 = GetComponent< GUITexture >().color;
-		f1.a = a;
+		f1.a = 0;
 		GetComponent< GUITexture >().color = f1;
 
 		yield return StartCoroutine( FadeInOut( true ) );
@@ -120,10 +119,10 @@ public class LevelLoadFade : MonoBehaviour
 			                                                      new Vector3( 0.5f, 0.25f, 2000.0f ),
 			                                                      Quaternion.identity );
 			gameStatus.mainMenu.tipsGUI = gameStatus.mainMenu.tips.GetComponent< GUIText >();
-			var tipbOffsetX = gameStatus.mainMenu.tipsGUI.pixelOffset.x * guiMult;
-			gameStatus.mainMenu.tipsGUI.pixelOffset = new Vector2( tipbOffsetX, gameStatus.mainMenu.tipsGUI.pixelOffset.y );
-			var tipbOffsetY = gameStatus.mainMenu.tipsGUI.pixelOffset.y * guiMult;
-			gameStatus.mainMenu.tipsGUI.pixelOffset = new Vector2( gameStatus.mainMenu.tipsGUI.pixelOffset.x, tipbOffsetY );
+			var tipsOffsetX = gameStatus.mainMenu.tipsGUI.pixelOffset.x * guiMult;
+			gameStatus.mainMenu.tipsGUI.pixelOffset = new Vector2( tipsOffsetX, gameStatus.mainMenu.tipsGUI.pixelOffset.y );
+			var tipsOffsetY = gameStatus.mainMenu.tipsGUI.pixelOffset.y * guiMult;
+			gameStatus.mainMenu.tipsGUI.pixelOffset = new Vector2( gameStatus.mainMenu.tipsGUI.pixelOffset.x, tipsOffsetY );
 			var fontSize = ( gameStatus.mainMenu.tipsGUI.fontSize <= 0
 			                 ? gameStatus.mainMenu.defaultFontSize
 			                 : gameStatus.mainMenu.tipsGUI.fontSize ) * guiMult;
@@ -140,10 +139,10 @@ public class LevelLoadFade : MonoBehaviour
 			for ( int index = 0, loadingTipsLength = gameStatus.mainMenu.loadingTips.Length; index < loadingTipsLength; index++ ) {
 				tips.Add( gameStatus.mainMenu.loadingTips[ index ] );
 			}
-			int index2 = UnityEngine.Random.Range( 0, tips.Count );
-			gameStatus.mainMenu.tipsGUI.text = tips[ index2 ];
-			gameStatus.mainMenu.usedTips.Add( tips[ index2 ] );
-			tips.RemoveAt( index2 );
+			int tipIndex = UnityEngine.Random.Range( 0, tips.Count );
+			gameStatus.mainMenu.tipsGUI.text = tips[ tipIndex ];
+			gameStatus.mainMenu.usedTips.Add( tips[ tipIndex ] );
+			tips.RemoveAt( tipIndex );
 			gameStatus.mainMenu.loadingTips = new string[tips.Count];
 			for ( int index = 0, loadingTipsLength = gameStatus.mainMenu.loadingTips.Length; index < loadingTipsLength; index++ ) {
 				gameStatus.mainMenu.loadingTips[ index ] = tips[ index ];
@@ -239,10 +238,8 @@ public class LevelLoadFade : MonoBehaviour
 		time = 0;
 		while ( time < loadFadeLength ) {
 			if ( GameStatus.isAdShown || Time.timeScale == 0 ) {
-				float d = !fade ? 0 : 1;
-				float a = d;
 				Color f2 = GetComponent< GUITexture >().color;
-				f2.a = a;
+				f2.a = !fade ? 0 : 1;
 				GetComponent< GUITexture >().color = f2;
 				yield break;
 			}
@@ -250,16 +247,13 @@ public class LevelLoadFade : MonoBehaviour
 			var t = !fade
 			        ? Mathf.InverseLerp( loadFadeLength, 0, time )
 			        : Mathf.InverseLerp( 0, loadFadeLength, time );
-			float a2 = t;
 			Color f = GetComponent< GUITexture >().color;
-			f.a = a2;
+			f.a = t;
 			GetComponent< GUITexture >().color = f;
 			yield return null;
 		}
-		float c = !fade ? 0 : 1;
-		float b = c;
 		Color f1 = GetComponent< GUITexture >().color;
-		f1.a = b;
+		f1.a = !fade ? 0 : 1;
 		GetComponent< GUITexture >().color = f1;
 	}
 
