@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using System.Runtime.CompilerServices;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/Enemy/Vehicle AI")]
@@ -312,7 +311,7 @@ public class VehicleAI : MonoBehaviour
 		    }
 		    
 		    if(Time.time > panicRepathTimer || (((!danger && dangerEnemy != target) 
-		        || null != curWayPoint && !(Vector3.Distance(curWayPoint.transform.position, t.position) >= pickNextWaypointDistance))))
+		        || null != curWayPoint && Vector3.Distance(curWayPoint.transform.position, t.position) < pickNextWaypointDistance)))
 		    {
 		        dangerEnemy = target;
 				if(null != curWayPoint) curWayPoint = PickNextWaypoint(curWayPoint);
@@ -390,7 +389,7 @@ public class VehicleAI : MonoBehaviour
 	public virtual bool CanSeeTarget(Transform target, float distanceToTarget)
 	{
 		if(null == target || !target.gameObject.activeInHierarchy) return false;
-	    if(!(Vector3.Distance(t.position, target.position) <= distanceToTarget)) return false;
+	    if(Vector3.Distance(t.position, target.position) > distanceToTarget) return false;
 
 		RaycastHit hit;
 		return Physics.Linecast(lookFrom.position, target.position, out hit, lookFromLayerMask.value) && hit.transform == target;
@@ -465,7 +464,7 @@ public class VehicleAI : MonoBehaviour
 			
 			if(null == target || !target.gameObject.activeInHierarchy)
 		    {
-				if(playerDeadSound.Length > 0 && !(Time.time <= playerDeadTimer))
+				if(playerDeadSound.Length > 0 && Time.time > playerDeadTimer)
 				{
 					StartCoroutine(MaySpeak(playerDeadSound, 0.3f));
 					playerDeadTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * playerDeadInterval;
@@ -478,7 +477,7 @@ public class VehicleAI : MonoBehaviour
 				
 			//Do we could find an enemy or lose it? So, this AI has been detected recently and don't set panick!
 			var distance = Vector3.Distance(t.position, target.position);
-		    if(!(distance > attackRange) || wasReceived)
+		    if(distance <= attackRange || wasReceived)
 		    {
 				if(CanSeeTarget(target, attackRange))
 				{
@@ -508,7 +507,7 @@ public class VehicleAI : MonoBehaviour
 					else if(distance < dontComeCloserRange)
 					{
 						//Sound Shoot Before
-			            if(beforeShootSound.Length > 0 && !(Time.time <= beforeShootTimer))
+			            if(beforeShootSound.Length > 0 && Time.time > beforeShootTimer)
 			            {
 						    StartCoroutine(MaySpeak(beforeShootSound, 0.1f));
 						    beforeShootTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * beforeShootInterval;
@@ -543,29 +542,29 @@ public class VehicleAI : MonoBehaviour
 	}
 	
 	//SearchPlayer begin with StopAttack paused timer
-	public virtual IEnumerator SearchPlayer(Transform @object)
+	public virtual IEnumerator SearchPlayer(Transform searched)
 	{
-		float timeTosearch = @object == target ? UnityEngine.Random.Range(searchTimeMin, searchTimeMax) : UnityEngine.Random.Range(60, 120);
+		float timeTosearch = searched == target ? UnityEngine.Random.Range(searchTimeMin, searchTimeMax) : UnityEngine.Random.Range(60, 120);
 		float timeToFinal = timeTosearch - UnityEngine.Random.Range(0.8f, 1.25f) * intuitiveSearchTime;
 		Vector3 position = new Vector3();
 
 		while(timeTosearch > 0)
 		{	
-			if(null == @object || !@object.gameObject.activeInHierarchy || danger) break;
+			if(null == searched || !searched.gameObject.activeInHierarchy || danger) break;
 			
-			if(friendly && @object == LevelStatus.player.playerTransform
+			if(friendly && searched == LevelStatus.player.playerTransform
 			    && (CanSeeTarget(LevelStatus.player.playerTransform, playerLostDistance)
 			    || Vector3.Distance(t.position, LevelStatus.player.playerTransform.position) > playerLostDistance)) break;
 		    
 		    if(null != FindClosest()) target = FindClosest().transform;
 		    if(CanSeeTarget(target, attackRange)) break; //Move towards to the found enemy
 			
-			if(@object == target)
+			if(searched == target)
 			{
 			    if(timeTosearch > timeToFinal) position = target.root.position;
 		     }else position = LevelStatus.player.playerTransform.root.position;
 		        
-		    if(@object == target && null != searchSound && searchSound.Length > 0 && Time.time > searchTimer && !playing)
+		    if(searched == target && null != searchSound && searchSound.Length > 0 && Time.time > searchTimer && !playing)
 			{
 			    StartCoroutine(MaySpeak(searchSound, 0.5f));
 				

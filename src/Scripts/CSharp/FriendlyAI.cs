@@ -699,11 +699,11 @@ public class FriendlyAI : MonoBehaviour {
 		}
 	}
 
-	public IEnumerator StepBackwards(Transform @object) {
+	public IEnumerator StepBackwards(Transform target) {
 		Vector3 direction;
 		while (true) {
-			if (@object == null || !@object.gameObject.activeInHierarchy) yield break;
-			direction = @object.position - t.position;
+			if (target == null || !target.gameObject.activeInHierarchy) yield break;
+			direction = target.position - t.position;
 			direction.y = 0;
 			if (direction.magnitude > 1.5f) {
 				aiAnim.SetSpeed(0);

@@ -22,7 +22,7 @@ public class LevelOfDetail : MonoBehaviour
 
 	public virtual void OnEnable()
 	{
-		if ( !( startIn < 0 ) )
+		if ( startIn >= 0 )
 			StartChecking();
 	}
 
