@@ -13,7 +13,7 @@ public class UnderwaterEffects : MonoBehaviour
 	public string[] underwaterEffects = new string[]{"BlurEffect", "TwirlEffect"};
 	public Renderer underwaterSurface;
 	public AudioClip uAudio;
-	public Color uColor = new Color(1,1,1,1);
+	public Color uColor = Color.white;
 	public float uDensity = 0.05f;
 	public string[] disableEffects;
 	
@@ -22,7 +22,7 @@ public class UnderwaterEffects : MonoBehaviour
 	public AudioClip aAudio;
 	public GameObject aAudioObject;
 	//private above
-	Color aColor = new Color(1,1,1,1);
+	Color aColor = Color.white;
 	float aDensity = 0.008f;
 	FogMode aMode;
 	

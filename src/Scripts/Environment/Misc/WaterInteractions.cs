@@ -152,18 +152,18 @@ public class WaterInteractions : MonoBehaviour
 
 			if (GameStatus.enableWaterEffects && on)
 			{
-				bool b;
+				bool impact;
 				if (controller != null)
-					b = (!cm.grounded);
+					impact = (!cm.grounded);
 				else
 				{
-					b = (rbs != null && rbs.Length != 0 && rbs[0] != null);
-					if (b)
-						b = (rbs[0].velocity.magnitude >= jumpImpactSpeed);
+					impact = (rbs != null && rbs.Length != 0 && rbs[0] != null);
+					if (impact)
+						impact = (rbs[0].velocity.magnitude >= jumpImpactSpeed);
 				}
 				
 				//emit jump impact
-				if (b)
+				if (impact)
 				{
 					Vector3 tempPos = transform.position;
 					tempPos.y = col.transform.position.y;
@@ -592,7 +592,7 @@ public class WaterInteractions : MonoBehaviour
 		}
 	}
 	
-	public virtual void EmitJumpParticles(bool b, Vector3 hitBelow)
+	public virtual void EmitJumpParticles(bool impact, Vector3 hitBelow)
 	{
 		hitBelow.y = hitBelow.y+0.01f;
 
@@ -601,7 +601,7 @@ public class WaterInteractions : MonoBehaviour
 		//audio
 		if (jumpSplash.GetComponent<AudioSource>() != null)
 		{
-			if (b)
+			if (impact)
 				jumpSplash.GetComponent<AudioSource>().PlayOneShot(waterImpactSound, 0.5f*jumpSplash.GetComponent<AudioSource>().volume);
 			else
 				jumpSplash.GetComponent<AudioSource>().PlayOneShot(waterJumpingSound, 1*jumpSplash.GetComponent<AudioSource>().volume);
@@ -624,28 +624,28 @@ public class WaterInteractions : MonoBehaviour
 		timed.timeOut = 2f;
 	}
 
-	public virtual void ChangeMovementState(bool b)
+	public virtual void ChangeMovementState(bool emit)
 	{
 		//consitioner
-		if (b == emitMovement)
+		if (emit == emitMovement)
 			return;
 		
-		emitMovement = b;
+		emitMovement = emit;
 		
 		for (int i=0; i<movementEmitters.Length; i++)
-			movementEmitters[i].emit = b;
+			movementEmitters[i].emit = emit;
 	}
 	
-	public virtual void ChangeStandingState(bool b)
+	public virtual void ChangeStandingState(bool emit)
 	{
 		//consitioner
-		if (b == emitStand)
+		if (emit == emitStand)
 			return;
 		
-		emitStand = b;
+		emitStand = emit;
 		
 		for (int i=0; i<standingEmitters.Length; i++)
-			standingEmitters[i].emit = b;
+			standingEmitters[i].emit = emit;
 	}
 	
 	//respawn
